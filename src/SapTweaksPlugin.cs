@@ -92,6 +92,6 @@ public class SapTweaksPlugin : BaseUnityPlugin
 	private void OnDestroy()
 	{
 		// Only patches made under this plugin's GUID are removed.
-		_harmony?.UnpatchSelf();
+		_harmony?.UnpatchAll(GUID);
 	}
 }
