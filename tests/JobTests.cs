@@ -35,7 +35,7 @@ public class JobTests : IDisposable
 	/// <summary> A client joins the hosted world; the settings it gets on joining are returned. </summary>
 	private static (NetworkStream, string) Join()
 	{
-		var client = new TcpClient();
+		var client = new TcpClient { ReceiveTimeout = 5000 };
 		client.Connect(IPAddress.Loopback, ZNet.port);
 		Player.Frame();
 		var (method, package) = ZRoutedRpc.Receive(client.GetStream());
