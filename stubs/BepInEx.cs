@@ -24,6 +24,8 @@ namespace BepInEx
 	public class BepInDependency(string DependencyGUID, BepInDependency.DependencyFlags Flags) : Attribute
 	{
 		public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+		public string DependencyGUID { get; } = DependencyGUID;
+		public DependencyFlags Flags { get; } = Flags;
 	}
 
 	public class BaseUnityPlugin : MonoBehaviour
