@@ -55,7 +55,6 @@ public class MonoBehaviour : Component
 	public static void RunFrame(float seconds, Event input = null)
 	{
 		Time.deltaTime = seconds;
-		Time.time += seconds;
 		Time.unscaledTime += seconds;
 		foreach (var b in Live.ToArray())
 			Call(b, "Update");
@@ -76,7 +75,7 @@ public class MonoBehaviour : Component
 
 public static class Time
 {
-	public static float time, deltaTime, unscaledTime;
+	public static float deltaTime, unscaledTime;
 }
 
 public static class Screen
