@@ -15,7 +15,8 @@ namespace SapTweaks.Tests;
 public class JobTests : IDisposable
 {
 	private readonly string _dir = Chainloader.ConfigPath = Directory.CreateTempSubdirectory().FullName;
-	private string Cfg => File.ReadAllText(Path.Combine(_dir, "brat.saptweaks.cfg"));
+	private string CfgPath => Path.Combine(_dir, "brat.saptweaks.cfg");
+	private string Cfg => File.ReadAllText(CfgPath);
 
 	public void Dispose()
 	{
@@ -59,7 +60,7 @@ public class JobTests : IDisposable
 			(sap.Icon.texture.width, sap.Icon.rect.height, sap.Tooltip, sap.Priority));
 
 		Player.Quit();
-		File.WriteAllText(Path.Combine(_dir, "brat.saptweaks.cfg"), Cfg.Replace("Вместимость = 0", "Вместимость = 7"));
+		File.WriteAllText(CfgPath, Cfg.Replace("Вместимость = 0", "Вместимость = 7"));
 		Player.Start([]);
 		Do("hub");
 		Assert.Contains("Capacity   7", Player.Show());
