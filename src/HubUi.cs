@@ -258,7 +258,6 @@ internal static class HubUi
 			filterMode = FilterMode.Bilinear,
 			wrapMode = TextureWrapMode.Clamp,
 		};
-		var px = t;
 		// Keeping 1 px off the edge avoids cut pixels at the texture border: a size of 64 gives a
 		// radius of 31.
 		float radius = size / 2f - 1f;
@@ -273,9 +272,9 @@ internal static class HubUi
 				// Alpha is 1 up to radius−0.5 and fades to 0 over one pixel, which gives the
 				// smooth edge.
 				color.a = Mathf.Clamp01(radius - d + 0.5f);
-				px.SetPixel(x, y, color);
+				t.SetPixel(x, y, color);
 			}
-		px.Apply();
+		t.Apply();
 		return t;
 	}
 }
